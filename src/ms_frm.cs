@@ -1,0 +1,305 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Text;
+using System.Windows.Forms;
+using Microsoft.Win32;
+
+namespace cz_option
+{
+  public class ms_frm : System.Windows.Forms.Form
+  {
+    private DataGridView dgv1;
+    private Button btAdd;
+    private Button btDel;
+    private Button OK;
+    private Button Cancel;
+    private DataGridViewTextBoxColumn dataGridViewTextBoxColumn2;
+    private DataGridViewTextBoxColumn Column2;
+    private DataGridViewTextBoxColumn Column1;
+    private DataGridViewTextBoxColumn Column3;
+    private string sMSFile = Application.StartupPath + "\\ms_cfg.db";
+    private System.ComponentModel.IContainer components = (IContainer) null;
+
+    public ms_frm()
+    {
+      this.InitializeComponent();
+    }
+
+    /// <summary>
+    /// Returns 0 for empty or unparseable text instead of throwing.
+    /// </summary>
+    private double atof(string str1)
+    {
+      if (str1 == "")
+        return 0.0;
+      double num = 0.0;
+      try
+      {
+        num = double.Parse(str1);
+      }
+      catch
+      {
+      }
+      return num;
+    }
+
+    private void ms_frm_Load(object sender, EventArgs e)
+    {
+      StreamReader streamReader = new StreamReader(this.sMSFile, Encoding.GetEncoding("gb2312"));
+      string str = streamReader.ReadLine();
+      int index = 0;
+      while (str != null)
+      {
+        // Cells split on backquote or space; RemoveEmptyEntries drops the empty piece after the
+        // trailing backquote that the save writes.
+        string[] strArray = str.Split(new string[2]
+        {
+          "`",
+          " "
+        }, StringSplitOptions.RemoveEmptyEntries);
+        // Blank lines add no row, and index counts only added rows, so it always points at the
+        // grid row just added.
+        if (strArray.Length > 0 && !string.IsNullOrEmpty(strArray[0]))
+        {
+          this.dgv1.Rows.Add();
+          for (int index1 = 0;
+          index1 < strArray.Length;
+          ++index1)
+            this.dgv1[index1, index].Value = (object) strArray[index1];
+          ++index;
+        }
+        str = streamReader.ReadLine();
+      }
+      streamReader.Close();
+    }
+
+    /// <summary>
+    /// Returns "" when the key or value is missing or any error occurs.
+    /// </summary>
+    public static string read_reg(string sName)
+    {
+      string str = "";
+      try
+      {
+        RegistryKey currentUser = Registry.CurrentUser;
+        RegistryKey subKey = currentUser.OpenSubKey("SOFTWARE\\CPCAD", true);
+        if (subKey.GetValue(sName) != null)
+          return subKey.GetValue(sName).ToString();
+        subKey.Close();
+      }
+      catch
+      {
+      }
+      return str;
+    }
+
+    public static void status_to_reg(string sName, string sVal)
+    {
+      try
+      {
+        // Creates the CPCAD key under HKCU\SOFTWARE if absent; failures are silently ignored.
+        RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("SOFTWARE", true).CreateSubKey("CPCAD");
+        if (registryKey == null)
+          return;
+        registryKey.SetValue(sName, (object) sVal);
+      }
+      catch
+      {
+      }
+    }
+
+    private void btDel_Click(object sender, EventArgs e)
+    {
+      try
+      {
+        if (MessageBox.Show("确定要删除吗?", "警告", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) != DialogResult.Yes)
+          return;
+        // Throws when no cell is current; the catch then shows the failure message.
+        this.dgv1.Rows.RemoveAt(this.dgv1.CurrentCell.RowIndex);
+      }
+      catch
+      {
+        int num = (int) MessageBox.Show("删除失败！", "警告");
+      }
+    }
+
+    private void OK_Click(object sender, EventArgs e)
+    {
+      List<string> list = new List<string>();
+      // Sizes in column 0 must be unique, compared as exact strings, so "M8" and "m8" both pass.
+      for (int index = 0; index < this.dgv1.RowCount; ++index)
+      {
+        string str = Convert.ToString(this.dgv1[0, index].Value);
+        if (list.IndexOf(str) >= 0)
+        {
+          int num = (int) MessageBox.Show("存在两个相同的规格，请修改!", "警告", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+          return;
+        }
+        list.Add(str);
+      }
+      // A never-edited cell converts to "", so a freshly added row blocks the save until it is
+      // filled.
+      for (int index1 = 0; index1 < this.dgv1.RowCount; ++index1)
+      {
+        for (int index2 = 0; index2 < this.dgv1.ColumnCount; ++index2)
+        {
+          if (Convert.ToString(this.dgv1[index2, index1].Value) == "")
+          {
+            int num = (int) MessageBox.Show("表格内容不能为空！", "警告", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+            return;
+          }
+        }
+      }
+      // Written only after both checks pass, in the same gb2312 encoding the load uses. Each cell
+      // is followed by a backquote, so a row saves as "M8`8`5`3`".
+      StreamWriter streamWriter = new StreamWriter(this.sMSFile, false, Encoding.GetEncoding("gb2312"));
+      for (int index = 0; index < this.dgv1.RowCount; ++index)
+      {
+        string str = "";
+        for (int index1 = 0; index1 < this.dgv1.ColumnCount; ++index1)
+          str = str + Convert.ToString(this.dgv1[index1, index].Value) + "`";
+        streamWriter.WriteLine(str);
+      }
+      streamWriter.Close();
+      // Set only after the file is written, so callers see OK only after a save.
+      this.DialogResult = DialogResult.OK;
+      this.Close();
+    }
+
+    private void Cancel_Click(object sender, EventArgs e)
+    {
+      this.Close();
+    }
+
+    private void btAdd_Click(object sender, EventArgs e)
+    {
+      this.dgv1.Rows.Add();
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+      if (disposing && this.components != null)
+        this.components.Dispose();
+      base.Dispose(disposing);
+    }
+
+    private void InitializeComponent()
+    {
+      DataGridViewCellStyle dataGridViewCellStyle1 = new DataGridViewCellStyle();
+      DataGridViewCellStyle dataGridViewCellStyle2 = new DataGridViewCellStyle();
+      this.dgv1 = new DataGridView();
+      this.btAdd = new Button();
+      this.btDel = new Button();
+      this.OK = new Button();
+      this.Cancel = new Button();
+      this.dataGridViewTextBoxColumn2 = new DataGridViewTextBoxColumn();
+      this.Column2 = new DataGridViewTextBoxColumn();
+      this.Column1 = new DataGridViewTextBoxColumn();
+      this.Column3 = new DataGridViewTextBoxColumn();
+      ((ISupportInitialize) this.dgv1).BeginInit();
+      this.SuspendLayout();
+      this.dgv1.AllowUserToAddRows = false;
+      this.dgv1.AllowUserToDeleteRows = false;
+      this.dgv1.AllowUserToResizeRows = false;
+      this.dgv1.BackgroundColor = Color.AliceBlue;
+      dataGridViewCellStyle1.Alignment = DataGridViewContentAlignment.MiddleLeft;
+      dataGridViewCellStyle1.BackColor = Color.DarkGray;
+      dataGridViewCellStyle1.Font = new Font("宋体", 9f, FontStyle.Regular, GraphicsUnit.Point, (byte) 134);
+      dataGridViewCellStyle1.ForeColor = SystemColors.WindowText;
+      dataGridViewCellStyle1.SelectionBackColor = SystemColors.Highlight;
+      dataGridViewCellStyle1.SelectionForeColor = SystemColors.HighlightText;
+      dataGridViewCellStyle1.WrapMode = DataGridViewTriState.True;
+      this.dgv1.ColumnHeadersDefaultCellStyle = dataGridViewCellStyle1;
+      this.dgv1.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
+      DataGridView dataGridView = this.dgv1;
+      DataGridViewColumnCollection columns = dataGridView.Columns;
+      DataGridViewColumn[] dataGridViewColumns = new DataGridViewColumn[4];
+      dataGridViewColumns[0] = (DataGridViewColumn) this.dataGridViewTextBoxColumn2;
+      dataGridViewColumns[1] = (DataGridViewColumn) this.Column2;
+      dataGridViewColumns[2] = (DataGridViewColumn) this.Column1;
+      dataGridViewColumns[3] = (DataGridViewColumn) this.Column3;
+      columns.AddRange(dataGridViewColumns);
+      dataGridViewCellStyle2.Alignment = DataGridViewContentAlignment.MiddleLeft;
+      dataGridViewCellStyle2.BackColor = Color.White;
+      dataGridViewCellStyle2.Font = new Font("宋体", 9f, FontStyle.Regular, GraphicsUnit.Point, (byte) 134);
+      dataGridViewCellStyle2.ForeColor = SystemColors.ControlText;
+      dataGridViewCellStyle2.SelectionBackColor = SystemColors.Highlight;
+      dataGridViewCellStyle2.SelectionForeColor = SystemColors.HighlightText;
+      dataGridViewCellStyle2.WrapMode = DataGridViewTriState.False;
+      this.dgv1.DefaultCellStyle = dataGridViewCellStyle2;
+      this.dgv1.EditMode = DataGridViewEditMode.EditOnEnter;
+      this.dgv1.Location = new Point(12, 12);
+      this.dgv1.Name = "dgv1";
+      this.dgv1.RowHeadersVisible = false;
+      this.dgv1.RowTemplate.Height = 23;
+      this.dgv1.SelectionMode = DataGridViewSelectionMode.CellSelect;
+      this.dgv1.Size = new Size(362, 183);
+      this.dgv1.TabIndex = 46;
+      this.btAdd.Location = new Point(67, 209);
+      this.btAdd.Name = "btAdd";
+      this.btAdd.Size = new Size(55, 23);
+      this.btAdd.TabIndex = 50;
+      this.btAdd.Text = "增 加";
+      this.btAdd.UseVisualStyleBackColor = true;
+      this.btAdd.Click += new EventHandler(this.btAdd_Click);
+      this.btDel.Location = new Point(133, 209);
+      this.btDel.Name = "btDel";
+      this.btDel.Size = new Size(55, 23);
+      this.btDel.TabIndex = 49;
+      this.btDel.Text = "删 除";
+      this.btDel.UseVisualStyleBackColor = true;
+      this.btDel.Click += new EventHandler(this.btDel_Click);
+      this.OK.Location = new Point(199, 209);
+      this.OK.Name = "OK";
+      this.OK.Size = new Size(55, 23);
+      this.OK.TabIndex = 47;
+      this.OK.Text = "确 定";
+      this.OK.UseVisualStyleBackColor = true;
+      this.OK.Click += new EventHandler(this.OK_Click);
+      this.Cancel.DialogResult = DialogResult.Cancel;
+      this.Cancel.Location = new Point(265, 209);
+      this.Cancel.Name = "Cancel";
+      this.Cancel.Size = new Size(55, 23);
+      this.Cancel.TabIndex = 48;
+      this.Cancel.Text = "取 消";
+      this.Cancel.UseVisualStyleBackColor = true;
+      this.Cancel.Click += new EventHandler(this.Cancel_Click);
+      this.dataGridViewTextBoxColumn2.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+      this.dataGridViewTextBoxColumn2.HeaderText = "规格";
+      this.dataGridViewTextBoxColumn2.Name = "dataGridViewTextBoxColumn2";
+      this.dataGridViewTextBoxColumn2.Resizable = DataGridViewTriState.True;
+      this.Column2.HeaderText = "截面直径(mm)";
+      this.Column2.Name = "Column2";
+      this.Column2.Width = 90;
+      this.Column1.HeaderText = "拉力允许值(kN)";
+      this.Column1.Name = "Column1";
+      this.Column1.Width = 90;
+      this.Column3.HeaderText = "剪力允许值(kN)";
+      this.Column3.Name = "Column3";
+      this.Column3.Width = 90;
+      this.AutoScaleDimensions = new SizeF(6f, 12f);
+      this.AutoScaleMode = AutoScaleMode.Font;
+      this.ClientSize = new Size(385, 243);
+      this.Controls.Add((Control) this.dgv1);
+      this.Controls.Add((Control) this.btAdd);
+      this.Controls.Add((Control) this.btDel);
+      this.Controls.Add((Control) this.OK);
+      this.Controls.Add((Control) this.Cancel);
+      this.FormBorderStyle = FormBorderStyle.FixedDialog;
+      this.MaximizeBox = false;
+      this.MinimizeBox = false;
+      this.Name = "ms_frm";
+      this.ShowIcon = false;
+      this.ShowInTaskbar = false;
+      this.StartPosition = FormStartPosition.CenterScreen;
+      this.Text = "膨胀螺栓";
+      this.TopMost = true;
+      this.Load += new EventHandler(this.ms_frm_Load);
+      ((ISupportInitialize) this.dgv1).EndInit();
+      this.ResumeLayout(false);
+    }
+  }
+}
