@@ -73,6 +73,9 @@ namespace cz_option
         }
         str = streamReader.ReadLine();
       }
+      // With EditOnEnter the grid may begin editing the first cell at the first Rows.Add(),
+      // before its value is set; refresh the editor so that it shows the loaded value.
+      this.dgv1.RefreshEdit();
       streamReader.Close();
     }
 
