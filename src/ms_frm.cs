@@ -53,12 +53,11 @@ namespace cz_option
       int index = 0;
       while (str != null)
       {
-        // Cells split on backquote or space; RemoveEmptyEntries drops the empty piece after the
-        // trailing backquote that the save writes.
-        string[] strArray = str.Split(new string[2]
+        // Cells split on the backquote that the save writes after each cell, so a space stays
+        // inside its cell; RemoveEmptyEntries drops the empty piece after the trailing backquote.
+        string[] strArray = str.Split(new string[1]
         {
-          "`",
-          " "
+          "`"
         }, StringSplitOptions.RemoveEmptyEntries);
         // Blank lines add no row, and index counts only added rows, so it always points at the
         // grid row just added.

@@ -92,10 +92,10 @@ namespace cz_option.Tests
     [Fact]
     public void Open_ShowsEachLineOfTheFileAsARow()
     {
-      this.Open(Lines("M8`8`5`3`", "", "M10 10 8 5"), form =>
+      this.Open(Lines("M8`8`5`3`", "", "M10 A`10`8`5`"), form =>
       {
         Assert.Equal(2, Grid(form).RowCount);
-        Assert.Equal(new[] { "M8", "8", "5", "3", "M10", "10", "8", "5" },
+        Assert.Equal(new[] { "M8", "8", "5", "3", "M10 A", "10", "8", "5" },
           new[] { 0, 1 }.SelectMany(row => Enumerable.Range(0, 4).Select(column => Cell(form, column, row))));
       });
     }
@@ -181,7 +181,7 @@ namespace cz_option.Tests
     [Fact]
     public void Cancel_ClosesWithoutWriting()
     {
-      string sData = Lines("M8 8 5 3");
+      string sData = Lines("M8`8`5`3`");
       Assert.Equal(DialogResult.Cancel, this.Open(sData, form => Click(form, "Cancel")));
       Assert.Equal(gb2312.GetBytes(sData), File.ReadAllBytes(this.sFile));
     }
