@@ -89,7 +89,7 @@ namespace cz_option
         RegistryKey currentUser = Registry.CurrentUser;
         RegistryKey subKey = currentUser.OpenSubKey("SOFTWARE\\CPCAD", true);
         if (subKey.GetValue(sName) != null)
-          return subKey.GetValue(sName).ToString();
+          str = subKey.GetValue(sName).ToString();
         subKey.Close();
       }
       catch
@@ -103,10 +103,13 @@ namespace cz_option
       try
       {
         // Creates the CPCAD key under HKCU\SOFTWARE if absent; failures are silently ignored.
-        RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("SOFTWARE", true).CreateSubKey("CPCAD");
+        RegistryKey subKey = Registry.CurrentUser.OpenSubKey("SOFTWARE", true);
+        RegistryKey registryKey = subKey.CreateSubKey("CPCAD");
+        subKey.Close();
         if (registryKey == null)
           return;
         registryKey.SetValue(sName, (object) sVal);
+        registryKey.Close();
       }
       catch
       {
