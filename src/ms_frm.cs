@@ -49,33 +49,39 @@ namespace cz_option
     private void ms_frm_Load(object sender, EventArgs e)
     {
       StreamReader streamReader = new StreamReader(this.sMSFile, Encoding.GetEncoding("gb2312"));
-      string str = streamReader.ReadLine();
-      int index = 0;
-      while (str != null)
+      try
       {
-        // Cells split on the backquote that the save writes after each cell, so a space stays
-        // inside its cell; RemoveEmptyEntries drops the empty piece after the trailing backquote.
-        string[] strArray = str.Split(new string[1]
+        string str = streamReader.ReadLine();
+        int index = 0;
+        while (str != null)
         {
-          "`"
-        }, StringSplitOptions.RemoveEmptyEntries);
-        // Blank lines add no row, and index counts only added rows, so it always points at the
-        // grid row just added.
-        if (strArray.Length > 0 && !string.IsNullOrEmpty(strArray[0]))
-        {
-          this.dgv1.Rows.Add();
-          for (int index1 = 0;
-          index1 < strArray.Length;
-          ++index1)
-            this.dgv1[index1, index].Value = (object) strArray[index1];
-          ++index;
+          // Cells split on the backquote that the save writes after each cell, so a space stays
+          // inside its cell; RemoveEmptyEntries drops the empty piece after the trailing backquote.
+          string[] strArray = str.Split(new string[1]
+          {
+            "`"
+          }, StringSplitOptions.RemoveEmptyEntries);
+          // Blank lines add no row, and index counts only added rows, so it always points at the
+          // grid row just added.
+          if (strArray.Length > 0 && !string.IsNullOrEmpty(strArray[0]))
+          {
+            this.dgv1.Rows.Add();
+            for (int index1 = 0;
+            index1 < strArray.Length;
+            ++index1)
+              this.dgv1[index1, index].Value = (object) strArray[index1];
+            ++index;
+          }
+          str = streamReader.ReadLine();
         }
-        str = streamReader.ReadLine();
+        // With EditOnEnter the grid may begin editing the first cell at the first Rows.Add(),
+        // before its value is set; refresh the editor so that it shows the loaded value.
+        this.dgv1.RefreshEdit();
       }
-      // With EditOnEnter the grid may begin editing the first cell at the first Rows.Add(),
-      // before its value is set; refresh the editor so that it shows the loaded value.
-      this.dgv1.RefreshEdit();
-      streamReader.Close();
+      finally
+      {
+        streamReader.Close();
+      }
     }
 
     /// <summary>
