@@ -21,7 +21,7 @@ namespace cz_option
     private DataGridViewTextBoxColumn Column1;
     private DataGridViewTextBoxColumn Column3;
     private string sMSFile = Application.StartupPath + "\\ms_cfg.db";
-    private System.ComponentModel.IContainer components = (IContainer) null;
+    private System.ComponentModel.IContainer components = null;
 
     public ms_frm()
     {
@@ -69,7 +69,7 @@ namespace cz_option
             for (int index1 = 0;
             index1 < strArray.Length;
             ++index1)
-              this.dgv1[index1, index].Value = (object) strArray[index1];
+              this.dgv1[index1, index].Value = strArray[index1];
             ++index;
           }
           str = streamReader.ReadLine();
@@ -92,8 +92,7 @@ namespace cz_option
       string str = "";
       try
       {
-        RegistryKey currentUser = Registry.CurrentUser;
-        RegistryKey subKey = currentUser.OpenSubKey("SOFTWARE\\CPCAD", true);
+        RegistryKey subKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\CPCAD", true);
         if (subKey.GetValue(sName) != null)
           str = subKey.GetValue(sName).ToString();
         subKey.Close();
@@ -114,7 +113,7 @@ namespace cz_option
         subKey.Close();
         if (registryKey == null)
           return;
-        registryKey.SetValue(sName, (object) sVal);
+        registryKey.SetValue(sName, sVal);
         registryKey.Close();
       }
       catch
@@ -133,7 +132,7 @@ namespace cz_option
       }
       catch
       {
-        int num = (int) MessageBox.Show("删除失败！", "警告");
+        MessageBox.Show("删除失败！", "警告");
       }
     }
 
@@ -146,7 +145,7 @@ namespace cz_option
         string str = Convert.ToString(this.dgv1[0, index].Value);
         if (list.IndexOf(str) >= 0)
         {
-          int num = (int) MessageBox.Show("存在两个相同的规格，请修改!", "警告", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+          MessageBox.Show("存在两个相同的规格，请修改!", "警告", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
           return;
         }
         list.Add(str);
@@ -159,7 +158,7 @@ namespace cz_option
         {
           if (Convert.ToString(this.dgv1[index2, index1].Value) == "")
           {
-            int num = (int) MessageBox.Show("表格内容不能为空！", "警告", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+            MessageBox.Show("表格内容不能为空！", "警告", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             return;
           }
         }
@@ -225,14 +224,12 @@ namespace cz_option
       dataGridViewCellStyle1.WrapMode = DataGridViewTriState.True;
       this.dgv1.ColumnHeadersDefaultCellStyle = dataGridViewCellStyle1;
       this.dgv1.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
-      DataGridView dataGridView = this.dgv1;
-      DataGridViewColumnCollection columns = dataGridView.Columns;
-      DataGridViewColumn[] dataGridViewColumns = new DataGridViewColumn[4];
-      dataGridViewColumns[0] = (DataGridViewColumn) this.dataGridViewTextBoxColumn2;
-      dataGridViewColumns[1] = (DataGridViewColumn) this.Column2;
-      dataGridViewColumns[2] = (DataGridViewColumn) this.Column1;
-      dataGridViewColumns[3] = (DataGridViewColumn) this.Column3;
-      columns.AddRange(dataGridViewColumns);
+      this.dgv1.Columns.AddRange(new DataGridViewColumn[] {
+        this.dataGridViewTextBoxColumn2,
+        this.Column2,
+        this.Column1,
+        this.Column3
+      });
       dataGridViewCellStyle2.Alignment = DataGridViewContentAlignment.MiddleLeft;
       dataGridViewCellStyle2.BackColor = Color.White;
       dataGridViewCellStyle2.Font = new Font("宋体", 9f, FontStyle.Regular, GraphicsUnit.Point, (byte) 134);
@@ -294,11 +291,11 @@ namespace cz_option
       this.AutoScaleDimensions = new SizeF(6f, 12f);
       this.AutoScaleMode = AutoScaleMode.Font;
       this.ClientSize = new Size(385, 243);
-      this.Controls.Add((Control) this.dgv1);
-      this.Controls.Add((Control) this.btAdd);
-      this.Controls.Add((Control) this.btDel);
-      this.Controls.Add((Control) this.OK);
-      this.Controls.Add((Control) this.Cancel);
+      this.Controls.Add(this.dgv1);
+      this.Controls.Add(this.btAdd);
+      this.Controls.Add(this.btDel);
+      this.Controls.Add(this.OK);
+      this.Controls.Add(this.Cancel);
       this.FormBorderStyle = FormBorderStyle.FixedDialog;
       this.MaximizeBox = false;
       this.MinimizeBox = false;
