@@ -16,10 +16,10 @@ namespace cz_option
     private Button btDel;
     private Button OK;
     private Button Cancel;
-    private DataGridViewTextBoxColumn dataGridViewTextBoxColumn2;
-    private DataGridViewTextBoxColumn Column2;
-    private DataGridViewTextBoxColumn Column1;
-    private DataGridViewTextBoxColumn Column3;
+    private DataGridViewTextBoxColumn colSpec;
+    private DataGridViewTextBoxColumn colDiameter;
+    private DataGridViewTextBoxColumn colTension;
+    private DataGridViewTextBoxColumn colShear;
     private string sMSFile = Application.StartupPath + "\\ms_cfg.db";
     private System.ComponentModel.IContainer components = null;
 
@@ -205,10 +205,10 @@ namespace cz_option
       this.btDel = new Button();
       this.OK = new Button();
       this.Cancel = new Button();
-      this.dataGridViewTextBoxColumn2 = new DataGridViewTextBoxColumn();
-      this.Column2 = new DataGridViewTextBoxColumn();
-      this.Column1 = new DataGridViewTextBoxColumn();
-      this.Column3 = new DataGridViewTextBoxColumn();
+      this.colSpec = new DataGridViewTextBoxColumn();
+      this.colDiameter = new DataGridViewTextBoxColumn();
+      this.colTension = new DataGridViewTextBoxColumn();
+      this.colShear = new DataGridViewTextBoxColumn();
       ((ISupportInitialize) this.dgv1).BeginInit();
       this.SuspendLayout();
       this.dgv1.AllowUserToAddRows = false;
@@ -225,10 +225,10 @@ namespace cz_option
       this.dgv1.ColumnHeadersDefaultCellStyle = dataGridViewCellStyle1;
       this.dgv1.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
       this.dgv1.Columns.AddRange(new DataGridViewColumn[] {
-        this.dataGridViewTextBoxColumn2,
-        this.Column2,
-        this.Column1,
-        this.Column3
+        this.colSpec,
+        this.colDiameter,
+        this.colTension,
+        this.colShear
       });
       dataGridViewCellStyle2.Alignment = DataGridViewContentAlignment.MiddleLeft;
       dataGridViewCellStyle2.BackColor = Color.White;
@@ -275,19 +275,19 @@ namespace cz_option
       this.Cancel.Text = "取 消";
       this.Cancel.UseVisualStyleBackColor = true;
       this.Cancel.Click += new EventHandler(this.Cancel_Click);
-      this.dataGridViewTextBoxColumn2.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
-      this.dataGridViewTextBoxColumn2.HeaderText = "规格";
-      this.dataGridViewTextBoxColumn2.Name = "dataGridViewTextBoxColumn2";
-      this.dataGridViewTextBoxColumn2.Resizable = DataGridViewTriState.True;
-      this.Column2.HeaderText = "截面直径(mm)";
-      this.Column2.Name = "Column2";
-      this.Column2.Width = 90;
-      this.Column1.HeaderText = "拉力允许值(kN)";
-      this.Column1.Name = "Column1";
-      this.Column1.Width = 90;
-      this.Column3.HeaderText = "剪力允许值(kN)";
-      this.Column3.Name = "Column3";
-      this.Column3.Width = 90;
+      this.colSpec.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+      this.colSpec.HeaderText = "规格";
+      this.colSpec.Name = "colSpec";
+      this.colSpec.Resizable = DataGridViewTriState.True;
+      this.colDiameter.HeaderText = "截面直径(mm)";
+      this.colDiameter.Name = "colDiameter";
+      this.colDiameter.Width = 90;
+      this.colTension.HeaderText = "拉力允许值(kN)";
+      this.colTension.Name = "colTension";
+      this.colTension.Width = 90;
+      this.colShear.HeaderText = "剪力允许值(kN)";
+      this.colShear.Name = "colShear";
+      this.colShear.Width = 90;
       this.AutoScaleDimensions = new SizeF(6f, 12f);
       this.AutoScaleMode = AutoScaleMode.Font;
       this.ClientSize = new Size(385, 243);
