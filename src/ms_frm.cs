@@ -31,19 +31,19 @@ namespace cz_option
     /// <summary>
     /// Returns 0 for empty or unparseable text instead of throwing.
     /// </summary>
-    private double atof(string str1)
+    private double atof(string text)
     {
-      if (str1 == "")
+      if (text == "")
         return 0.0;
-      double num = 0.0;
+      double value = 0.0;
       try
       {
-        num = double.Parse(str1);
+        value = double.Parse(text);
       }
       catch
       {
       }
-      return num;
+      return value;
     }
 
     private void ms_frm_Load(object sender, EventArgs e)
@@ -51,28 +51,28 @@ namespace cz_option
       StreamReader streamReader = new StreamReader(this.sMSFile, Encoding.GetEncoding("gb2312"));
       try
       {
-        string str = streamReader.ReadLine();
-        int index = 0;
-        while (str != null)
+        string line = streamReader.ReadLine();
+        int row = 0;
+        while (line != null)
         {
           // Cells split on the backquote that the save writes after each cell, so a space stays
           // inside its cell; RemoveEmptyEntries drops the empty piece after the trailing backquote.
-          string[] strArray = str.Split(new string[1]
+          string[] cells = line.Split(new string[1]
           {
             "`"
           }, StringSplitOptions.RemoveEmptyEntries);
-          // Blank lines add no row, and index counts only added rows, so it always points at the
+          // Blank lines add no row, and row counts only added rows, so it always points at the
           // grid row just added.
-          if (strArray.Length > 0 && !string.IsNullOrEmpty(strArray[0]))
+          if (cells.Length > 0 && !string.IsNullOrEmpty(cells[0]))
           {
             this.dgv1.Rows.Add();
-            for (int index1 = 0;
-            index1 < strArray.Length;
-            ++index1)
-              this.dgv1[index1, index].Value = strArray[index1];
-            ++index;
+            for (int col = 0;
+            col < cells.Length;
+            ++col)
+              this.dgv1[col, row].Value = cells[col];
+            ++row;
           }
-          str = streamReader.ReadLine();
+          line = streamReader.ReadLine();
         }
         // With EditOnEnter the grid may begin editing the first cell at the first Rows.Add(),
         // before its value is set; refresh the editor so that it shows the loaded value.
@@ -89,18 +89,18 @@ namespace cz_option
     /// </summary>
     public static string read_reg(string sName)
     {
-      string str = "";
+      string value = "";
       try
       {
         RegistryKey subKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\CPCAD", true);
         if (subKey.GetValue(sName) != null)
-          str = subKey.GetValue(sName).ToString();
+          value = subKey.GetValue(sName).ToString();
         subKey.Close();
       }
       catch
       {
       }
-      return str;
+      return value;
     }
 
     public static void status_to_reg(string sName, string sVal)
@@ -108,9 +108,9 @@ namespace cz_option
       try
       {
         // Creates the CPCAD key under HKCU\SOFTWARE if absent; failures are silently ignored.
-        RegistryKey subKey = Registry.CurrentUser.OpenSubKey("SOFTWARE", true);
-        RegistryKey registryKey = subKey.CreateSubKey("CPCAD");
-        subKey.Close();
+        RegistryKey softwareKey = Registry.CurrentUser.OpenSubKey("SOFTWARE", true);
+        RegistryKey registryKey = softwareKey.CreateSubKey("CPCAD");
+        softwareKey.Close();
         if (registryKey == null)
           return;
         registryKey.SetValue(sName, sVal);
@@ -138,25 +138,25 @@ namespace cz_option
 
     private void OK_Click(object sender, EventArgs e)
     {
-      List<string> list = new List<string>();
+      List<string> sizes = new List<string>();
       // Sizes in column 0 must be unique, compared as exact strings, so "M8" and "m8" both pass.
-      for (int index = 0; index < this.dgv1.RowCount; ++index)
+      for (int row = 0; row < this.dgv1.RowCount; ++row)
       {
-        string str = Convert.ToString(this.dgv1[0, index].Value);
-        if (list.IndexOf(str) >= 0)
+        string size = Convert.ToString(this.dgv1[0, row].Value);
+        if (sizes.IndexOf(size) >= 0)
         {
           MessageBox.Show("存在两个相同的规格，请修改!", "警告", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
           return;
         }
-        list.Add(str);
+        sizes.Add(size);
       }
       // A never-edited cell converts to "", so a freshly added row blocks the save until it is
       // filled.
-      for (int index1 = 0; index1 < this.dgv1.RowCount; ++index1)
+      for (int row = 0; row < this.dgv1.RowCount; ++row)
       {
-        for (int index2 = 0; index2 < this.dgv1.ColumnCount; ++index2)
+        for (int col = 0; col < this.dgv1.ColumnCount; ++col)
         {
-          if (Convert.ToString(this.dgv1[index2, index1].Value) == "")
+          if (Convert.ToString(this.dgv1[col, row].Value) == "")
           {
             MessageBox.Show("表格内容不能为空！", "警告", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             return;
@@ -166,12 +166,12 @@ namespace cz_option
       // Written only after both checks pass, in the same gb2312 encoding the load uses. Each cell
       // is followed by a backquote, so a row saves as "M8`8`5`3`".
       StreamWriter streamWriter = new StreamWriter(this.sMSFile, false, Encoding.GetEncoding("gb2312"));
-      for (int index = 0; index < this.dgv1.RowCount; ++index)
+      for (int row = 0; row < this.dgv1.RowCount; ++row)
       {
-        string str = "";
-        for (int index1 = 0; index1 < this.dgv1.ColumnCount; ++index1)
-          str = str + Convert.ToString(this.dgv1[index1, index].Value) + "`";
-        streamWriter.WriteLine(str);
+        string line = "";
+        for (int col = 0; col < this.dgv1.ColumnCount; ++col)
+          line = line + Convert.ToString(this.dgv1[col, row].Value) + "`";
+        streamWriter.WriteLine(line);
       }
       streamWriter.Close();
       // Set only after the file is written, so callers see OK only after a save.
